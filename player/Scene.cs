@@ -244,13 +244,21 @@ public class Scene
     /// </summary>
     public bool Tap(int column, int row)
     {
+        if (!Click(column, row)) {
+            return false;
+        }
+        Settle();
+        return true;
+    }
+
+    public bool Click(int column, int row)
+    {
         int width = OnHelp ? demo.boardHNum : game.boardSize;
         Block target = Blocks(OnHelp ? demo.board : game.board).FirstOrDefault(b => b.blockIdx == column + row * width);
         if (column < 0 || column >= width || target == null) {
             return false;
         }
         Engine.Click(camera.WorldToScreenPoint(target.transform.position));
-        Settle();
         return true;
     }
 
