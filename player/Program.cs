@@ -72,7 +72,7 @@ public static class Program
         if (ui.gameTableDemo.activeSelf) {
             HitUpDemo demo = scene.demo;
             Grid(s, Scene.Values(demo.board, demo.boardHNum * demo.boardVNum), demo.boardHNum);
-            s.AppendLine("help demo   finger " + (demo.finger.activeSelf ? "on column 1, row 0" : "off") + "   mask " + (demo.mask.enabled ? "on: demo over" : "off"));
+            s.AppendLine("help demo   finger " + (demo.finger.activeSelf ? "on" : "off") + "   mask " + (demo.mask.enabled ? "on: demo over" : "off"));
         }
         Transform balloons = scene.spawner.transform;
         s.Append("balloons in flight " + balloons.childCount + ":");
