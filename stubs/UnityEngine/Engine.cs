@@ -45,13 +45,15 @@ namespace UnityEngine
             Input.down = frame == clickFrame;
             Input.up = frame == clickFrame + 1;
 
-            foreach (MonoBehaviour b in Behaviours()) {
+            // Behaviours made by this frame's Starts are not started yet: one list serves both loops.
+            List<MonoBehaviour> behaviours = GameObject.all.SelectMany(g => g.components).OfType<MonoBehaviour>().ToList();
+            foreach (MonoBehaviour b in behaviours) {
                 if (!b.started && b.isActiveAndEnabled) {
                     b.started = true;
                     b.Send("Start");
                 }
             }
-            foreach (MonoBehaviour b in Behaviours()) {
+            foreach (MonoBehaviour b in behaviours) {
                 if (b.started && b.isActiveAndEnabled) {
                     b.Send("Update");
                 }
@@ -95,16 +97,10 @@ namespace UnityEngine
             doomed.Clear();
         }
 
-        static List<MonoBehaviour> Behaviours()
-        {
-            return GameObject.all.SelectMany(g => g.components).OfType<MonoBehaviour>().ToList();
-        }
-
         static void Kill(GameObject g)
         {
             g.destroyed = true;
             GameObject.all.Remove(g);
-            invokes.RemoveAll(c => !c.owner.Alive);
             foreach (Transform child in g.transform.children) {
                 Kill(child.gameObject);
             }
