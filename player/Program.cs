@@ -61,13 +61,13 @@ public static class Program
             Grid(s, Scene.Values(game.board, game.boardSize * game.boardSize), game.boardSize);
             s.AppendLine("lives " + game.hpBar.childCount + "   score " + game.scoreText.text + "   god mode " + (game.godUI.activeSelf ? "on" : "off"));
         }
-        s.AppendLine("best score " + game.bestScoreText.text + "   best block " + Number(game.bestScoreBlkVal.sprite) + "   version " + ui.versionText.text);
+        s.AppendLine("best score " + game.bestScoreText.text + "   best block " + Scene.Number(game.bestScoreBlkVal.sprite) + "   version " + ui.versionText.text);
         s.AppendLine("sound button shows " + ui.sndBtnPauseImg.sprite.name + "   music " + (ui.audioTable.isPlaying ? "playing" : "stopped") + (ui.audioTable.mute ? ", muted" : ""));
         if (game.pauseUI.activeSelf) {
             s.AppendLine(Regex.Replace(game.recordListPause.text, "<[^>]*>|\r", "").Trim());
         }
         if (ui.GameOverUI.activeSelf) {
-            s.AppendLine("GAME OVER   score " + game.gameoverUI.score.text + "   highest block " + Number(game.gameoverUI.blkval.sprite));
+            s.AppendLine("GAME OVER   score " + game.gameoverUI.score.text + "   highest block " + Scene.Number(game.gameoverUI.blkval.sprite));
         }
         if (ui.gameTableDemo.activeSelf) {
             HitUpDemo demo = scene.demo;
@@ -98,10 +98,5 @@ public static class Program
             }
             s.AppendLine();
         }
-    }
-
-    static int Number(Sprite digit)
-    {
-        return Array.IndexOf(Block.numSprites, digit);
     }
 }

@@ -278,4 +278,12 @@ public class Scene
         }
         return values;
     }
+
+    /// <summary>
+    /// The value that a digit sprite stands for, -1 for any other sprite.
+    /// </summary>
+    public static int Number(Sprite digit)
+    {
+        return System.Array.IndexOf(Block.numSprites, digit);
+    }
 }

@@ -22,7 +22,7 @@ public class JobTests
         Assert.Equal(5, Play.Lives(s));
         Assert.Equal("0", s.game.scoreText.text);
         Assert.Equal("0", s.game.bestScoreText.text);
-        Assert.Equal(5, Play.Number(s.game.bestScoreBlkVal.sprite));
+        Assert.Equal(5, Scene.Number(s.game.bestScoreBlkVal.sprite));
         Assert.Equal("1.0.0", s.controller.versionText.text);
         Assert.True(File.Exists(Play.SavePath));
     }
@@ -59,7 +59,7 @@ public class JobTests
         // Value 1 is left four times, 2 six times, 3, 4 and 5 five times each.
         Assert.True(s.controller.GameOverUI.activeSelf);
         Assert.Equal("760", s.game.gameoverUI.score.text);
-        Assert.Equal(5, Play.Number(s.game.gameoverUI.blkval.sprite));
+        Assert.Equal(5, Scene.Number(s.game.gameoverUI.blkval.sprite));
         Assert.Equal("760", s.game.scoreText.text);
 
         s.controller.ShowGameUI();
@@ -77,7 +77,7 @@ public class JobTests
         s.Tap(0, 0);
         s.Tap(4, 0);
         Assert.Equal("40", s.game.bestScoreText.text);
-        Assert.Equal(6, Play.Number(s.game.bestScoreBlkVal.sprite));
+        Assert.Equal(6, Scene.Number(s.game.bestScoreBlkVal.sprite));
         s.game.OnGamePause();
         s.Settle();
         Assert.Contains("历史最高分:40", s.game.recordListPause.text);
@@ -124,7 +124,7 @@ public class JobTests
         Assert.Equal(3, Play.Lives(s));
         Assert.Equal("40", s.game.scoreText.text);
         Assert.Equal("40", s.game.bestScoreText.text);
-        Assert.Equal(7, Play.Number(s.game.bestScoreBlkVal.sprite));
+        Assert.Equal(7, Scene.Number(s.game.bestScoreBlkVal.sprite));
         Assert.Equal(7, s.game.historyPureBlock);
         Assert.False(GameController.isSoundPlay);
         Assert.True(s.controller.audioTable.mute);
@@ -298,7 +298,7 @@ public class JobTests
         GameObject fly = Object.Instantiate(s.game.flyScore, s.game.board);
         fly.GetComponent<FlyScore>().SetScore(120, new Color32(255, 255, 255, 255));
         Transform[] glyphs = Enumerable.Range(0, fly.transform.childCount).Select(i => fly.transform.GetChild(i)).ToArray();
-        Assert.Equal(new[] { 0, 2, 1, -1 }, glyphs.Select(g => Play.Number(g.GetComponent<SpriteRenderer>().sprite)));
+        Assert.Equal(new[] { 0, 2, 1, -1 }, glyphs.Select(g => Scene.Number(g.GetComponent<SpriteRenderer>().sprite)));
         Assert.Equal(glyphs[0].localPosition.x, -glyphs[3].localPosition.x, 3);
         float y = glyphs[0].position.y;
         s.Run(0.5f);
@@ -314,7 +314,7 @@ public class JobTests
         score.SetScore(5);
         Assert.Equal(3, score.transform.childCount);
         Assert.Same(first, score.transform.GetChild(0));
-        Assert.Equal(5, Play.Number(first.GetComponent<SpriteRenderer>().sprite));
+        Assert.Equal(5, Scene.Number(first.GetComponent<SpriteRenderer>().sprite));
         Assert.Equal(new[] { true, false, false }, Enumerable.Range(0, 3).Select(i => score.transform.GetChild(i).gameObject.activeSelf));
         Assert.Equal(0f, first.position.x, 3);
 

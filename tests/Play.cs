@@ -1,4 +1,3 @@
-using System;
 using System.IO;
 using System.Linq;
 using UnityEngine;
@@ -60,11 +59,6 @@ static class Play
     public static int Lives(Scene s)
     {
         return s.game.hpBar.childCount;
-    }
-
-    public static int Number(Sprite sprite)
-    {
-        return Array.IndexOf(Block.numSprites, sprite);
     }
 
     /// <summary>

@@ -80,7 +80,7 @@ public class RuleTests
     {
         Scene s = Play.Start(Play.Plain, new (string, object)[0]);
         Assert.Equal(1, Play.Lives(s));
-        Assert.Equal(5, Play.Number(s.game.bestScoreBlkVal.sprite));
+        Assert.Equal(5, Scene.Number(s.game.bestScoreBlkVal.sprite));
         Assert.Equal("0", s.game.gameoverUI.score.text);
         Assert.True(s.controller.GameOverUI.activeSelf);
         Assert.True(GameController.isSoundPlay);
@@ -93,6 +93,6 @@ public class RuleTests
         s.Tap(2, 2);
         Assert.Equal(99, Play.Board(s)[12]);
         Assert.Equal(4, Play.Lives(s));
-        Assert.Equal(99, Play.Number(s.game.bestScoreBlkVal.sprite));
+        Assert.Equal(99, Scene.Number(s.game.bestScoreBlkVal.sprite));
     }
 }
