@@ -172,9 +172,7 @@ public class Block : MonoBehaviour
     {
         movePath.RemoveAt (movePath.Count - 1);
         if (movePath.Count > 0) {
-            // Later legs pass the callback as idx -1 and endcall null, so a path longer than one
-            // step never reports completion. Only a single-waypoint path calls the callback.
-            StartCoroutine (MoveToPos (movePath [movePath.Count - 1], moveTime, OnTidyMoveEnd , -1 , null ));
+            StartCoroutine (MoveToPos (movePath [movePath.Count - 1], moveTime, OnTidyMoveEnd , idx , endcall ));
         }
         else
         {

@@ -28,7 +28,7 @@ public class Mountain : MonoBehaviour {
 
     void OnDisable() {
         CancelInvoke(nameof(FlyPath));
-        StopCoroutine(nameof(TransformMoveRotation));
+        StopAllCoroutines();
         left.Clear();
         right.Clear();
     }

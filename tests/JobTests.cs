@@ -38,6 +38,13 @@ public class JobTests
         Assert.DoesNotContain(-1, b);
         Assert.Equal("40", s.game.scoreText.text);
         Assert.Equal(5, Play.Lives(s));
+
+        Block block = Scene.Blocks(s.game.board).First(k => k.blockIdx == 7);
+        block.movePath.AddRange(new[] { new Vector3(0, 0, 0), new Vector3(1, 1, 0) });
+        int ended = -1;
+        block.TidyMove((idx, bidx) => ended = bidx);
+        s.Run(1f);
+        Assert.Equal(7, ended);
     }
 
     [Fact]
@@ -289,6 +296,11 @@ public class JobTests
         s.Run(60f);
         Assert.Equal(x, plane.position.x);
         Assert.Equal(0, s.mountain.left.particleCount);
+
+        s.mountain.enabled = true;
+        Assert.Equal(s.mountain.path1[0].position.x, plane.position.x);
+        s.Run(31f);
+        Assert.NotEqual(s.mountain.path1[0].position.x, plane.position.x);
     }
 
     [Fact]

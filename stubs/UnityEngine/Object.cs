@@ -333,12 +333,9 @@ namespace UnityEngine
             return c;
         }
 
-        /// <summary>
-        /// Stops this behaviour's coroutines made by the iterator method of that name.
-        /// </summary>
-        public void StopCoroutine(string methodName)
+        public void StopAllCoroutines()
         {
-            Engine.routines.RemoveAll(r => ReferenceEquals(r.owner, this) && r.body.GetType().Name.StartsWith("<" + methodName + ">"));
+            Engine.routines.RemoveAll(r => ReferenceEquals(r.owner, this));
         }
     }
 
