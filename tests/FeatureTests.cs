@@ -5,9 +5,9 @@ using UnityEngine;
 using Xunit;
 
 /// <summary>
-/// One test a job, through the scene as the player builds it.
+/// One test a feature, through the scene as the player builds it.
 /// </summary>
-public class JobTests
+public class FeatureTests
 {
     [Fact]
     public void StartWithoutSaveDealsANewGame()
