@@ -154,7 +154,7 @@ public class Block : MonoBehaviour
         if (blockValue > 99) //magic number 99
             blockValue = 99;
 
-        blockColor = ColorHex2Color32(blockColors[(int)blockValue % (blockColors.Length - 1)]);
+        blockColor = ColorHex2Color32(blockColors[blockValue % (blockColors.Length - 1)]);
         sprite.color = blockColor;
 
         srNumber.sprite = numSprites[blockValue];

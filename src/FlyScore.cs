@@ -89,7 +89,7 @@ public class FlyScore : MonoBehaviour
 
         for (int i = 0; i < scores.Count; i++) {
             sr = scores [i].GetComponent<SpriteRenderer> ();
-            srcs.Add (new Vector3 (scores[i].position.x , scores[i].position.y , scores[i].position.z ));
+            srcs.Add (scores[i].position);
             // Each glyph rises by its own sprite height while its alpha fades from 1 to 0.
             tars.Add (new Vector3 (scores[i].position.x , scores[i].position.y + sr.sprite.bounds.size.y , scores[i].position.z ));
         }

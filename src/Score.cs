@@ -35,7 +35,7 @@ public class Score : MonoBehaviour {
         int n = 0, idx = 0;
         // The loop runs at least once, so 0 shows a single "0". A negative score shows no digits.
         while (sc >= 0) {
-            n = (int)(sc % 10);
+            n = sc % 10;
             if (idx < scores.Count) {
                 scores[idx].gameObject.SetActive(true);
                 scores[idx].GetComponent<SpriteRenderer>().sprite = scoreSprites[n];
