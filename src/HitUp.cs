@@ -268,10 +268,10 @@ public class HitUp : MonoBehaviour
         hpPoses.Clear();
         blockPoses.Clear();
         blockSpawners.Clear();
-        SpriteRenderer sr1 = hpBar.GetComponent<SpriteRenderer>();
-        SpriteRenderer sr2 = hp.GetComponent<SpriteRenderer>();
-        boardWidth = sr1.bounds.size.x;
-        blockWidth = sr2.bounds.size.x;
+        SpriteRenderer hpBarRenderer = hpBar.GetComponent<SpriteRenderer>();
+        SpriteRenderer hpRenderer = hp.GetComponent<SpriteRenderer>();
+        boardWidth = hpBarRenderer.bounds.size.x;
+        blockWidth = hpRenderer.bounds.size.x;
         // Gap between blocks so boardSize blocks and boardSize+1 equal gaps fill the bar width.
         // Example: width 5, block 0.8, size 5 gives (5-4)/6 ≈ 0.167. If blocks are wider than
         // width/boardSize the gap goes negative.
@@ -539,30 +539,30 @@ public class HitUp : MonoBehaviour
         bs[bidx] = true;
         int x = bidx % boardSize;
         int y = bidx / boardSize;
-        int mb;
+        int nextIdx;
         //left
         if (x - 1 >= 0)
         {
-            mb = x - 1 + y * boardSize;
-            CleanBlock(mb, bidx, bval, bs, blks);
+            nextIdx = x - 1 + y * boardSize;
+            CleanBlock(nextIdx, bidx, bval, bs, blks);
         }
         //right
         if (x + 1 < boardSize)
         {
-            mb = x + 1 + y * boardSize;
-            CleanBlock(mb, bidx, bval, bs, blks);
+            nextIdx = x + 1 + y * boardSize;
+            CleanBlock(nextIdx, bidx, bval, bs, blks);
         }
         //top
         if (y - 1 >= 0)
         {
-            mb = x + (y - 1) * boardSize;
-            CleanBlock(mb, bidx, bval, bs, blks);
+            nextIdx = x + (y - 1) * boardSize;
+            CleanBlock(nextIdx, bidx, bval, bs, blks);
         }
         //bottom
         if (y + 1 < boardSize)
         {
-            mb = x + (y + 1) * boardSize;
-            CleanBlock(mb, bidx, bval, bs, blks);
+            nextIdx = x + (y + 1) * boardSize;
+            CleanBlock(nextIdx, bidx, bval, bs, blks);
         }
     }
 
@@ -591,47 +591,47 @@ public class HitUp : MonoBehaviour
 
     void TidyBoard()
     {
-        List<int> emptyPositon = new List<int>();
+        List<int> emptyPosition = new List<int>();
         int position;
         // Reset here because both falling blocks and spawned blocks count up again below.
         numNeedToMove = 0;
         for (int i = 0; i < boardSize; i++)
         {
-            emptyPositon.Clear();
+            emptyPosition.Clear();
             //check column by column
             for (int j = 0; j < boardSize; j++)
             {
                 //check block position
                 position = i + j * boardSize;
-                //for empty block, add to emptyPositon
+                //for empty block, add to emptyPosition
                 if (blocks[position] == null)
                 {
-                    emptyPositon.Add(position);
+                    emptyPosition.Add(position);
                 }
                 //for block, if has (emptyPosition>0), move to emptyPosition[0]
-                else if (emptyPositon.Count > 0)
+                else if (emptyPosition.Count > 0)
                 {
                     blocks[position].movePath.Clear();
                     // Move targets are world points, while blockPoses are local to the board.
-                    blocks[position].movePath.Add(board.transform.TransformPoint(blockPoses[emptyPositon[0]]));
+                    blocks[position].movePath.Add(board.transform.TransformPoint(blockPoses[emptyPosition[0]]));
                     blocks[position].TidyMove(OnTidyEnd);
                     // Init with the new index alone updates blockIdx to match the list slot it
                     // moves to.
-                    blocks[position].Init(emptyPositon[0]);
-                    blocks[emptyPositon[0]] = blocks[position];
+                    blocks[position].Init(emptyPosition[0]);
+                    blocks[emptyPosition[0]] = blocks[position];
                     blocks[position] = null;
                     // The lowest empty slot is now filled and the slot just left goes to the back
                     // of the queue, keeping the empties in row order.
-                    emptyPositon.RemoveAt(0);//the top one is occupied, remove it
-                    emptyPositon.Add(position);//add the blank one to the back
+                    emptyPosition.RemoveAt(0);//the top one is occupied, remove it
+                    emptyPosition.Add(position);//add the blank one to the back
                     numNeedToMove++;
                 }
             }
             //for emptyPosition.Count > 0, generate new block
-            for (int j = 0; j < emptyPositon.Count; j++)
+            for (int j = 0; j < emptyPosition.Count; j++)
             {
                 GameObject obj = Instantiate(block, board);
-                position = emptyPositon[j];
+                position = emptyPosition[j];
                 // All new blocks of a column start at that column's single spawner and fall to
                 // their own slots.
                 obj.transform.localPosition = blockSpawners[i];
@@ -640,7 +640,7 @@ public class HitUp : MonoBehaviour
                 // can form new matches for AutoCheck.
                 blocks[position].Init(position, UnityEngine.Random.Range(1, boardSize + 1));
                 blocks[position].movePath.Clear();
-                blocks[position].movePath.Add(board.transform.TransformPoint(blockPoses[emptyPositon[j]]));
+                blocks[position].movePath.Add(board.transform.TransformPoint(blockPoses[emptyPosition[j]]));
                 blocks[position].TidyMove(OnTidyEnd);
                 numNeedToMove++;
             }
@@ -765,11 +765,11 @@ public class HitUp : MonoBehaviour
     {
         isGameing = false;
         int val = 0;
-        foreach (Block itme in blocks)
+        foreach (Block item in blocks)
         {
-            if (itme.blockValue > val)
+            if (item.blockValue > val)
             {
-                val = itme.blockValue;
+                val = item.blockValue;
             }
         }
         blkMaxValue = val;
@@ -928,12 +928,12 @@ public class HitUp : MonoBehaviour
     {
         int val = 0;
         Color32 clr = new Color32(255, 255, 255, 255);
-        blocks.ForEach((itme) =>
+        blocks.ForEach((item) =>
         {
-            if (itme.blockValue > val)
+            if (item.blockValue > val)
             {
-                val = itme.blockValue;
-                clr = itme.blockColor;
+                val = item.blockValue;
+                clr = item.blockColor;
             }
         });
 

@@ -134,14 +134,14 @@ public class HitUpDemo : MonoBehaviour {
             }
         }
         blocks.Clear();
-        GameObject tmp;
+        GameObject obj;
         int bidx = 0;
         for (int i = 0; i < boardVNum; ++i) {
             for (int j = 0; j < boardHNum; ++j) {
-                tmp = Instantiate(block, board);
+                obj = Instantiate(block, board);
                 bidx = j + i * boardHNum;
-                tmp.transform.localPosition = blockPoses[bidx];
-                blocks.Add(tmp.GetComponent<Block>());
+                obj.transform.localPosition = blockPoses[bidx];
+                blocks.Add(obj.GetComponent<Block>());
                 blocks[bidx].Init(bidx, GetNewBlockValue());
             }
         }
@@ -225,22 +225,22 @@ public class HitUpDemo : MonoBehaviour {
         // 1.
         int fx = bidx % boardHNum;
         int fy = bidx / boardHNum;
-        int tmpi = 0;
+        int nextIdx = 0;
         if (fx - 1 >= 0) {
-            tmpi = ((fx - 1) + fy * boardHNum);
-            CleanBlock(tmpi, bidx, bval, bs, blks);
+            nextIdx = ((fx - 1) + fy * boardHNum);
+            CleanBlock(nextIdx, bidx, bval, bs, blks);
         }
         if (fx + 1 < boardHNum) {
-            tmpi = ((fx + 1) + fy * boardHNum);
-            CleanBlock(tmpi, bidx, bval, bs, blks);
+            nextIdx = ((fx + 1) + fy * boardHNum);
+            CleanBlock(nextIdx, bidx, bval, bs, blks);
         }
         if (fy - 1 >= 0) {
-            tmpi = (fx + (fy - 1) * boardHNum);
-            CleanBlock(tmpi, bidx, bval, bs, blks);
+            nextIdx = (fx + (fy - 1) * boardHNum);
+            CleanBlock(nextIdx, bidx, bval, bs, blks);
         }
         if (fy + 1 < boardVNum) {
-            tmpi = (fx + (fy + 1) * boardHNum);
-            CleanBlock(tmpi, bidx, bval, bs, blks);
+            nextIdx = (fx + (fy + 1) * boardHNum);
+            CleanBlock(nextIdx, bidx, bval, bs, blks);
         }
     }
 
@@ -264,7 +264,7 @@ public class HitUpDemo : MonoBehaviour {
 
     private void TidyBoard() {
         List<int> voidList = new List<int>();
-        int tmpi = 0;
+        int position = 0;
         // Reused here as the count of falling and spawned blocks that OnTidyEnd waits for.
         numNeedToMove = 0;
         for (int i = 0; i < boardHNum; ++i) {
@@ -272,20 +272,20 @@ public class HitUpDemo : MonoBehaviour {
             for (int j = 0; j < boardVNum; ++j) {
                 // Scans each column upward, so voidList[0] is always the lowest free cell below
                 // the current block.
-                tmpi = i + j * boardHNum;
-                if (blocks[tmpi] == null) {
-                    voidList.Add(tmpi);
+                position = i + j * boardHNum;
+                if (blocks[position] == null) {
+                    voidList.Add(position);
                 } else if (voidList.Count > 0) {
-                    blocks[tmpi].movePath.Clear();
-                    blocks[tmpi].movePath.Add(board.TransformPoint(blockPoses[voidList[0]]));
-                    blocks[tmpi].TidyMove(OnTidyEnd);
-                    blocks[tmpi].Init(voidList[0]);
-                    blocks[voidList[0]] = blocks[tmpi];
-                    blocks[tmpi] = null;
+                    blocks[position].movePath.Clear();
+                    blocks[position].movePath.Add(board.TransformPoint(blockPoses[voidList[0]]));
+                    blocks[position].TidyMove(OnTidyEnd);
+                    blocks[position].Init(voidList[0]);
+                    blocks[voidList[0]] = blocks[position];
+                    blocks[position] = null;
                     voidList.RemoveAt(0);
                     // The cell just left becomes free and joins the back of the queue, keeping it
                     // sorted bottom to top.
-                    voidList.Add(tmpi);
+                    voidList.Add(position);
                     numNeedToMove++;
                 }
 
@@ -294,16 +294,16 @@ public class HitUpDemo : MonoBehaviour {
             // column's spawner above the board.
             for (int j = 0; j < voidList.Count; ++j) {
 
-                GameObject tmp = Instantiate(block, board);
-                tmpi = voidList[j];
-                tmp.transform.localPosition = blockSpawners[i];
-                blocks[tmpi] = tmp.GetComponent<Block>();
+                GameObject obj = Instantiate(block, board);
+                position = voidList[j];
+                obj.transform.localPosition = blockSpawners[i];
+                blocks[position] = obj.GetComponent<Block>();
                 // Once the cache of set values is empty the new block gets value 0.
-                blocks[tmpi].Init(tmpi, GetNewBlockValue());
+                blocks[position].Init(position, GetNewBlockValue());
 
-                blocks[tmpi].movePath.Clear();
-                blocks[tmpi].movePath.Add(board.TransformPoint(blockPoses[voidList[j]]));
-                blocks[tmpi].TidyMove(OnTidyEnd);
+                blocks[position].movePath.Clear();
+                blocks[position].movePath.Add(board.TransformPoint(blockPoses[voidList[j]]));
+                blocks[position].TidyMove(OnTidyEnd);
                 numNeedToMove++;
 
             }
@@ -370,9 +370,9 @@ public class HitUpDemo : MonoBehaviour {
             return;
         }
         GameObject go = Instantiate(soundPlayer);
-        AudioSource tmp = go.GetComponent<AudioSource>();
-        tmp.clip = c;
-        tmp.volume = v;
-        tmp.Play();
+        AudioSource source = go.GetComponent<AudioSource>();
+        source.clip = c;
+        source.volume = v;
+        source.Play();
     }
 }
