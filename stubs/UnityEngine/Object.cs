@@ -237,7 +237,7 @@ namespace UnityEngine
             if (awoken && On) {
                 Send("OnDisable");
             }
-            Engine.routines.RemoveAll(r => ReferenceEquals(r.owner, this));
+            (this as MonoBehaviour)?.StopAllCoroutines();
         }
 
         /// <summary>
